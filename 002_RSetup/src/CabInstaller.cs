@@ -251,7 +251,7 @@ namespace RSetup
                             // Only two-part versions are accepted. "R.4.1" gives 4.1; "R.4.1.2" is
                             // rejected because Build is 2; "_guid" backups fail the '.' test.
                             if ( postfix.StartsWith( ".", StringComparison.OrdinalIgnoreCase )
-                                && Version.TryParse( postfix.Substring( 1 ), out v )
+                                && System.Version.TryParse( postfix.Substring( 1 ), out v )
                                 && -1 == v.Build && -1 == v.Revision )
                             {
                                 // Make sure it is possible to retrieve highest version available
@@ -276,9 +276,9 @@ namespace RSetup
             }
             else
             {
-                // Example: C:\R with highest version 4.1 gives C:\R.4.1, with no trailing
-                // separator.
-                configurationDirectory = destDir + '.' + configurationVersion.ToString();
+                // Example: C:\R with highest version 4.1 gives C:\R.4.1\, the form install wrote
+                // into %DESTDIR% entries.
+                configurationDirectory = destDir + '.' + configurationVersion.ToString() + Path.DirectorySeparatorChar;
             }
 
             return foldersToClean.ToArray();

@@ -5,7 +5,7 @@ namespace RSetup
     public class DeployrAPIinstaller : CabInstaller
     {
         /// <summary>
-        /// Component name that identifies the web API part; CabInstaller receives it as its last
+        /// Component name that identifies the web API part; CabInstaller receives it as its fourth
         /// constructor argument.
         /// </summary>
         private const string componentName = "deployr-api";
@@ -15,7 +15,7 @@ namespace RSetup
         /// component name differs.
         /// </summary>
         public DeployrAPIinstaller(string cacheDirectory, string version, string language) : 
-            base(cacheDirectory, version, language, componentName)
+            base(cacheDirectory, version, language, componentName, null)
         {
         }
     }

@@ -10,7 +10,7 @@ namespace RSetup
         /// done by CabInstaller under the fixed component name.
         /// </summary>
         public DeployrBackEndInstaller(string cacheDirectory, string version, string language)
-            : base(cacheDirectory, version, language, componentName)
+            : base(cacheDirectory, version, language, componentName, null)
         {
         }
     }

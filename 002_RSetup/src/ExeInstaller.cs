@@ -51,9 +51,9 @@ namespace RSetup
             string arguments = InstallArgs;
             SetupException.StatusCode returnVal = SetupException.StatusCode.Success;
 
-            // Only the upper-case token %DESTINATIONDIRECTORY% is replaced, because String.Replace
-            // is case-sensitive.
-            arguments = arguments.Replace( String.Format( CultureInfo.InvariantCulture, "%{0}%", "destinationDirectory".ToUpper( CultureInfo.InvariantCulture ) ), destinationDirectory );
+            // Only the upper-case token %DESTDIR% is replaced, because String.Replace is
+            // case-sensitive.
+            arguments = arguments.Replace( String.Format( CultureInfo.InvariantCulture, "%{0}%", "destDir".ToUpper( CultureInfo.InvariantCulture ) ), destinationDirectory );
             // Hidden runs add QuietArg and visible runs add PassiveArg, always after a space.
             if ( isHidden )
             {
@@ -105,7 +105,7 @@ namespace RSetup
             string fileName = installerFile;
             string arguments = UninstallArgs;
 
-            arguments = arguments.Replace( String.Format( CultureInfo.InvariantCulture, "%{0}%", "destinationDirectory".ToUpper( CultureInfo.InvariantCulture ) ), destinationDirectory );
+            arguments = arguments.Replace( String.Format( CultureInfo.InvariantCulture, "%{0}%", "destDir".ToUpper( CultureInfo.InvariantCulture ) ), destinationDirectory );
             // Uninstall adds no quiet or passive argument, and only exit code 0 counts as success.
             bool returnVal = Utilities.RunCommand( fileName, arguments, isHidden ) == 0;
 

@@ -5,7 +5,7 @@ using IWshRuntimeLibrary;
 namespace RSetup
 {
     /// <summary>
-    /// Members take implicit values 0 to 4 in order, so reordering changes each flavor's number.
+    /// Members take implicit values 0 to 6 in order, so reordering changes each flavor's number.
     /// </summary>
     public enum InstallFlavor
     {
@@ -14,5 +14,7 @@ namespace RSetup
         Server,
         MslSql,
         MslServer,
+        None,
+        Default,
     }
 }

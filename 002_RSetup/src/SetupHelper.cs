@@ -792,7 +792,9 @@ namespace RSetup
                 new SrsInstaller(cacheDirectory, version, language, baselineRuntimeVersion),
                 new VcrtInstaller(cacheDirectory, version, language),
                 new SpoInstaller(cacheDirectory, version, language, baselineRuntimeVersion),
-                new SpsInstaller(cacheDirectory, version, language, baselineRuntimeVersion)
+                new SpsInstaller(cacheDirectory, version, language, baselineRuntimeVersion),
+                new DeployrAPIinstaller(cacheDirectory, version, language),
+                new DeployrBackEndInstaller(cacheDirectory, version, language)
             }.SingleOrDefault(i => StringComparer.OrdinalIgnoreCase.Equals(componentName, i.ComponentName));
         }
 
