@@ -34,5 +34,15 @@ namespace Tests
                 Assert.Contains("Unknown component: XYZ", logged);
             }
         }
+
+        [Fact]
+        public void LanguageIsAnLcidOrACultureNameAndVersionGetsFourParts()
+        {
+            string folder = TestFiles.NewFolder();
+            File.WriteAllText(folder + "SRO_9.3.0.0_1033.cab", "cab");
+            Assert.Equal(0, RSetup.Program.Main(new[] { "/checkmedia", "/component", "sro", "/version", "9.3.0", "/language", "en-US", "/mediadir", folder }));
+            Assert.Equal((int)StatusCode.MissingOrInvalidArgs, RSetup.Program.Main(new[] { "/checkmedia", "/component", "SRO", "/version", "9.3.0", "/language", "no-such-culture", "/mediadir", folder }));
+            Assert.Equal((int)StatusCode.MissingOrInvalidArgs, RSetup.Program.Main(new[] { "/checkmedia", "/component", "SRO", "/version", "9.3.0", "/language", "99999", "/mediadir", folder }));
+        }
     }
 }
