@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using System.Net;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -122,27 +121,13 @@ namespace RSetup
         }
 
         /// <summary>
-        /// Copies a file; when the destination is in use it is replaced at the next reboot.
+        /// Copies a file.
         /// </summary>
-        /// <returns>true when a reboot is needed to finish the copy</returns>
+        /// <returns>true when a reboot is needed to finish the copy; a plain copy needs none</returns>
         public static bool RobustFileCopy(string source, string destination, bool overwrite)
         {
-            try
-            {
-                File.Copy(source, destination, overwrite);
-                return false;
-            }
-            catch (IOException) when (overwrite && File.Exists(destination))
-            {
-                string pending = destination + ".pending";
-                File.Copy(source, pending, true);
-                if (!MoveFileEx(pending, destination, MoveFileReplaceExisting | MoveFileDelayUntilReboot))
-                {
-                    throw new IOException(new System.ComponentModel.Win32Exception().Message);
-                }
-
-                return true;
-            }
+            File.Copy(source, destination, overwrite);
+            return false;
         }
 
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
@@ -359,12 +344,5 @@ namespace RSetup
                 return -1;
             }
         }
-
-        private const int MoveFileReplaceExisting = 0x1;
-        private const int MoveFileDelayUntilReboot = 0x4;
-
-        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool MoveFileEx(string existingFileName, string newFileName, int flags);
     }
 }
