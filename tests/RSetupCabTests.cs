@@ -8,8 +8,8 @@ namespace Tests
 {
     public class RSetupCabTests
     {
-        private const string RegistryKey = @"SOFTWARE\Microsoft\R Server\9.3.0.0";
-        private static readonly string Shortcuts = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "R Server");
+        private const string RegistryKey = @"SOFTWARE\Microsoft\RSetup\SRO\9.3.0.0";
+        private static readonly string Shortcuts = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "SRO Server");
 
         /// <summary>
         /// A cache folder holding the component's cab, made of etc/Rprofile.site, bin/x64/Rgui.exe,
@@ -41,20 +41,20 @@ namespace Tests
         [Fact]
         public void InstallUnpacksBesideTheBaselineAndWritesRegistryAndShortcuts()
         {
-            string output, folder = TestFiles.NewFolder(), cache = MakeCache(folder, "SRO"), dest = folder + "R Server.3.5/";
-            Assert.Equal(0, TestFiles.RSetup(out output, "/install", "SRO", "/cachedir", cache, "/destdir", folder + "R Server", "/baselineRuntimeVersion", "3.4"));
+            string output, folder = TestFiles.NewFolder(), cache = MakeCache(folder, "SRO"), dest = folder + "R.3.5/";
+            Assert.Equal(0, TestFiles.RSetup(out output, "/install", "SRO", "/cachedir", cache, "/destdir", folder + "R", "/baselineRuntimeVersion", "3.4"));
 
             Assert.Equal("new etc/Rprofile.site", File.ReadAllText(dest + "library/base/R/Rprofile.site"));
             Assert.False(Directory.Exists(dest + "library/base/R34"));
             Assert.Equal(dest, RegistryValue("Path"));
             Assert.Equal("SQL Server", RegistryValue("Flavor"));
             string shortcut = File.ReadAllText(Path.Combine(Shortcuts, "R Console.lnk"));
-            Assert.Contains("Target" + "Path\"" + dest + "bin/x64/Rgui.exe", shortcut.Replace('=', '"'));
-            Assert.Equal('"', shortcut[21]);
+            Assert.StartsWith("[Shortcut]\nLinkFlags=\"\n", shortcut);
+            Assert.Contains("TargetPath=" + dest + "bin/x64/Rgui.exe\n", shortcut);
             Assert.Contains("Description=R console (1033)", shortcut);
             Assert.Contains("URL=" + dest + "doc/index.html", File.ReadAllText(Path.Combine(Shortcuts, "Documentation.url")));
 
-            Assert.Equal(0, TestFiles.RSetup(out output, "/uninstall", "SRO", "/cachedir", cache, "/destdir", folder + "R Server", "/baselineRuntimeVersion", "3.4"));
+            Assert.Equal(0, TestFiles.RSetup(out output, "/uninstall", "SRO", "/cachedir", cache, "/destdir", folder + "R", "/baselineRuntimeVersion", "3.4"));
         }
 
         [Fact]

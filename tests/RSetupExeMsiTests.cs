@@ -8,7 +8,7 @@ namespace Tests
 {
     public class RSetupExeMsiTests
     {
-        private const string RegisterRExt = "library/RevoScaleR/rxLibs/x64/RegisterRExt.exe";
+        private const string RegisterCommand = "bin/register.exe";
 
         [Fact]
         public void ExeInstallRunsTheInstallerWithItsArguments()
@@ -47,8 +47,8 @@ namespace Tests
 
         private static string MakeSroCache(string folder, int registerExitCode)
         {
-            TestFiles.MakeProgram(folder + "package/" + RegisterRExt, registerExitCode);
-            File.Delete(folder + "package/" + RegisterRExt + ".args");
+            TestFiles.MakeProgram(folder + "package/" + RegisterCommand, registerExitCode);
+            File.Delete(folder + "package/" + RegisterCommand + ".args");
             Directory.CreateDirectory(folder + "package/etc");
             File.WriteAllText(folder + "package/etc/Rprofile.site", "site");
             Directory.CreateDirectory(folder + "cache");
@@ -61,7 +61,7 @@ namespace Tests
         {
             string output, folder = TestFiles.NewFolder(), cache = MakeSroCache(folder, 0), dest = folder + "R/";
             Assert.Equal(0, TestFiles.RSetup(out output, "/install", "SRO", "/cachedir", cache, "/destdir", dest, "/instance", "MSSQL"));
-            Assert.Equal("/install /instance:MSSQL", File.ReadAllText(dest + RegisterRExt + ".args"));
+            Assert.Equal("/install /instance:MSSQL", File.ReadAllText(dest + RegisterCommand + ".args"));
             Assert.Equal(0, TestFiles.RSetup(out output, "/uninstall", "SRO", "/cachedir", cache, "/destdir", dest, "/instance", "MSSQL"));
             Assert.False(Directory.Exists(dest));
         }

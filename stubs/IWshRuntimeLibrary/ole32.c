@@ -1,7 +1,8 @@
 /* Stand-in for the part of Windows' ole32 that Mono calls when Installer.UpdateShortcuts creates
    WshShell through COM: CoCreateInstance for the WshShell class id. Its objects' vtables follow the
    interfaces of the IWshRuntimeLibrary stand-in (strings arrive as BSTR); Save writes the
-   shortcut's properties as plain text at its path. */
+   shortcut's properties as plain text at its path; a .lnk file's first value, LinkFlags, stands at
+   offset 21, where a real shortcut holds its link flags and UpdateShortcuts marks run-as-administrator. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -114,7 +115,7 @@ static HRESULT Save(Object *self)
     if (self->iid == &IID_IWshURLShortcut) {
         fprintf(file, "[InternetShortcut]\nURL=%s\n", self->fields[TARGET] ? self->fields[TARGET] : "");
     } else {
-        fprintf(file, "[Shortcut]\n");
+        fprintf(file, "[Shortcut]\nLinkFlags=0\n");
         for (int i = 0; i < FIELDS; i++) {
             if (self->fields[i]) {
                 fprintf(file, "%s=%s\n", fieldNames[i], self->fields[i]);
