@@ -41,6 +41,7 @@ namespace Tests
             string folder = TestFiles.NewFolder();
             File.WriteAllText(folder + "SRO_9.3.0.0_1033.cab", "cab");
             Assert.Equal(0, RSetup.Program.Main(new[] { "/checkmedia", "/component", "sro", "/version", "9.3.0", "/language", "en-US", "/mediadir", folder }));
+            Assert.Equal(0, RSetup.Program.Main(new[] { "/checkmedia", "/component", "SRO", "/version", "9.3", "/language", "1033", "/mediadir", folder }));
             Assert.Equal((int)StatusCode.MissingOrInvalidArgs, RSetup.Program.Main(new[] { "/checkmedia", "/component", "SRO", "/version", "9.3.0", "/language", "no-such-culture", "/mediadir", folder }));
             Assert.Equal((int)StatusCode.MissingOrInvalidArgs, RSetup.Program.Main(new[] { "/checkmedia", "/component", "SRO", "/version", "9.3.0", "/language", "99999", "/mediadir", folder }));
         }

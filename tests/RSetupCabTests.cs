@@ -55,6 +55,10 @@ namespace Tests
             Assert.Contains("URL=" + dest + "doc/index.html", File.ReadAllText(Path.Combine(Shortcuts, "Documentation.url")));
 
             Assert.Equal(0, TestFiles.RSetup(out output, "/uninstall", "SRO", "/cachedir", cache, "/destdir", folder + "R", "/baselineRuntimeVersion", "3.4"));
+
+            // A package file where a configured copy needs a folder fails the install.
+            cache = MakeCache(folder + "conflict/", "SRO", "library/base/R");
+            Assert.Equal((int)RSetup.SetupException.StatusCode.InstallError, TestFiles.RSetup(out output, "/install", "SRO", "/cachedir", cache, "/destdir", folder + "conflict/R"));
         }
 
         [Fact]
@@ -102,6 +106,15 @@ namespace Tests
             Assert.Equal("local file", File.ReadAllText(dest + "etc/local.txt"));
             Assert.Equal(new[] { "R", "cache", "package" }, Directory.GetDirectories(folder).Select(Path.GetFileName).OrderBy(d => d, StringComparer.Ordinal));
 
+            // A migration that fails on a locked file keeps the earlier install it moved aside.
+            using (new FileStream(dest + "etc/local.txt", FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.Equal((int)RSetup.SetupException.StatusCode.InstallError, TestFiles.RSetup(out output, "/install", "SRO", "/cachedir", cache, "/destdir", dest));
+            }
+
+            string backup = Directory.GetDirectories(folder, "R_*").Single() + "/etc/";
+            Assert.Equal("local file", File.ReadAllText(backup + "local.txt"));
+            Assert.Equal("new etc/Rprofile.site", File.ReadAllText(backup + "Rprofile.site"));
             Assert.Equal(0, TestFiles.RSetup(out output, "/uninstall", "SRO", "/cachedir", cache, "/destdir", dest));
         }
 

@@ -89,8 +89,8 @@ namespace RSetup
                     try
                     {
                         Directory.Move( sourceDirectory, sourceBackupDirectory );
-                        // From here the source is the moved copy, which is migrated from and then
-                        // deleted.
+                        // From here the source is the moved copy, which is migrated from and,
+                        // once migrated, deleted.
                         sourceDirectory = sourceBackupDirectory;
                         success = true;
                     }
@@ -144,11 +144,10 @@ namespace RSetup
                         }
                         catch ( Exception e )
                         {
-                            // Migrate failed, no harm done continue anyway...
+                            // Migrate failed: the install fails and the source folder is kept, as
+                            // it may still hold local files that were not migrated.
                             Log.WriteLog( LogLevel.Warn, String.Format( CultureInfo.InvariantCulture, ErrorMessages.ErrorMigratingFiles, e.Message ) );
-                            // A migration failure makes the method return InstallError and skips
-                            // the base step, but the source folder is still deleted below.
-                            success = false;
+                            return SetupException.StatusCode.InstallError;
                         }
 
                         Log.WriteLog( LogLevel.Info, String.Format( CultureInfo.InvariantCulture, Messages.DeletingSourceDirectory, sourceDirectory ) );

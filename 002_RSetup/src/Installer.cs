@@ -541,6 +541,12 @@ namespace RSetup
                         delayTask.Wait();
                     }
                 }
+
+                // A temp file that never reached the cache is deleted.
+                if (!isSuccess)
+                {
+                    File.Delete(downloadedTempFile);
+                }
             }
 
             return isSuccess;
@@ -593,6 +599,7 @@ namespace RSetup
                     catch (Exception ex)
                     {
                         Log.WriteLog(LogLevel.Error, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.UnableToSaveTempFile, tempFile, ex.Message));
+                        File.Delete(tempFile);
                         isSuccess = false;
                     }
                 }
@@ -764,6 +771,7 @@ namespace RSetup
                             catch (Exception ex)
                             {
                                 Log.WriteLog(LogLevel.Warn, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.ErrorCreatingDestinationFolder, ex.Message));
+                                isSuccess = false;
                             }
                         }
 
@@ -776,6 +784,7 @@ namespace RSetup
                         catch (Exception ex)
                         {
                             Log.WriteLog(LogLevel.Warn, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.ErrorCopyingFile, ex.Message));
+                            isSuccess = false;
                         }
                     }
                     else
@@ -883,44 +892,48 @@ namespace RSetup
                                 // same view whatever the bitness of this process.
                                 using (RegistryKey regParentKey = RegistryKey.OpenBaseKey(Utilities.GetRegistryHive(regs[0]), RegistryView.Registry64))
                                 {
-                                    RegistryKey regKey = regParentKey?.OpenSubKey(regPath, true);
-                                    if (regKey != null)
+                                    using (RegistryKey regKey = regParentKey?.OpenSubKey(regPath, true))
                                     {
-                                        // A value is removed only when a placeholder was expanded
-                                        // in this entry and the stored value still equals the
-                                        // expanded value exactly (ordinal). Entries with no
-                                        // placeholder are never removed on uninstall, and values
-                                        // changed since install are left alone.
-                                        if (replaced && string.Compare(regKey.GetValue(regName) as String, entry["value"], StringComparison.Ordinal) == 0)
+                                        if (regKey != null)
                                         {
-                                            // Expansion was successful; this is our value; remove it
-                                            Log.WriteLog(LogLevel.Info, string.Format(CultureInfo.InvariantCulture, Properties.Messages.RemovingRegistryEntry, entry["path"], entry["name"]));
-                                            try
+                                            // A value is removed only when a placeholder was expanded
+                                            // in this entry and the stored value still equals the
+                                            // expanded value exactly (ordinal). Entries with no
+                                            // placeholder are never removed on uninstall, and values
+                                            // changed since install are left alone.
+                                            if (replaced && string.Compare(regKey.GetValue(regName) as String, entry["value"], StringComparison.Ordinal) == 0)
                                             {
-                                                regKey.DeleteValue(regName, false);
-
-                                                //Cleanup the tree up the hierarchy
-                                                for (int level = regs.Length - 1; level >= 0; level--)
+                                                // Expansion was successful; this is our value; remove it
+                                                Log.WriteLog(LogLevel.Info, string.Format(CultureInfo.InvariantCulture, Properties.Messages.RemovingRegistryEntry, entry["path"], entry["name"]));
+                                                try
                                                 {
-                                                    // Walks from the deepest key up to the hive root so
-                                                    // that a child removed in one pass can leave its
-                                                    // parent empty for the next. For "HKLM\A\B\C", regs
-                                                    // has 4 items and the loop tries "A\B\C", "A\B", "A"
-                                                    // and then "", in that order. A key is removed only
-                                                    // when it has no subkeys and no values, so keys
-                                                    // shared with other products stay.
-                                                    string tempRegKey = string.Join("\\", new ArraySegment<string>(regs, 1, level));
-                                                    RegistryKey tempRegNode = regParentKey.OpenSubKey(tempRegKey);
-                                                    if (tempRegNode != null && tempRegNode.SubKeyCount == 0 && tempRegNode.ValueCount == 0)
+                                                    regKey.DeleteValue(regName, false);
+
+                                                    //Cleanup the tree up the hierarchy
+                                                    for (int level = regs.Length - 1; level >= 0; level--)
                                                     {
-                                                        Log.WriteLog(LogLevel.Info, string.Format(CultureInfo.InvariantCulture, Properties.Messages.RemovingRegistryKey, tempRegKey));
-                                                        regParentKey.DeleteSubKey(tempRegKey, false);
+                                                        // Walks from the deepest key up to the hive root so
+                                                        // that a child removed in one pass can leave its
+                                                        // parent empty for the next. For "HKLM\A\B\C", regs
+                                                        // has 4 items and the loop tries "A\B\C", "A\B", "A"
+                                                        // and then "", in that order. A key is removed only
+                                                        // when it has no subkeys and no values, so keys
+                                                        // shared with other products stay.
+                                                        string tempRegKey = string.Join("\\", new ArraySegment<string>(regs, 1, level));
+                                                        using (RegistryKey tempRegNode = regParentKey.OpenSubKey(tempRegKey))
+                                                        {
+                                                            if (tempRegNode != null && tempRegNode.SubKeyCount == 0 && tempRegNode.ValueCount == 0)
+                                                            {
+                                                                Log.WriteLog(LogLevel.Info, string.Format(CultureInfo.InvariantCulture, Properties.Messages.RemovingRegistryKey, tempRegKey));
+                                                                regParentKey.DeleteSubKey(tempRegKey, false);
+                                                            }
+                                                        }
                                                     }
                                                 }
-                                            }
-                                            catch (Exception ex)
-                                            {
-                                                Log.WriteLog(LogLevel.Warn, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.ErrorDeletingRegistryValue, ex.Message));
+                                                catch (Exception ex)
+                                                {
+                                                    Log.WriteLog(LogLevel.Warn, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.ErrorDeletingRegistryValue, ex.Message));
+                                                }
                                             }
                                         }
                                     }

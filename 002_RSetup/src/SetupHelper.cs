@@ -191,13 +191,13 @@ namespace RSetup
                         Version parsedVersion;
                         if (Version.TryParse(version, out parsedVersion))
                         {
-                            // Pads a three-part version to four parts, so "9.3.0" becomes 9.3.0.0.
-                            // Later code then always sees the same four-part form, e.g. in cache
-                            // file names built by the installers.
+                            // Pads a two- or three-part version to four parts, so "9.3" and
+                            // "9.3.0" become 9.3.0.0. Later code then always sees the same four-part
+                            // form, e.g. in cache file names built by the installers.
                             if (parsedVersion.Revision < 0)
                             {
                                 parsedVersion = new Version(
-                                    parsedVersion.Major, parsedVersion.Minor, parsedVersion.Build, 0);
+                                    parsedVersion.Major, parsedVersion.Minor, Math.Max(parsedVersion.Build, 0), 0);
                             }
                             version = parsedVersion.ToString(4);
                         }
@@ -501,7 +501,7 @@ namespace RSetup
                         else
                         {
                             DateTime lastMod;
-                            if (DateTime.TryParse(strLastMod, out lastMod))
+                            if (DateTime.TryParse(strLastMod, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out lastMod))
                             {
                                 // A cache file older than the server's Last-Modified time counts
                                 // as stale. Stale is an error only when online; with /offline it
