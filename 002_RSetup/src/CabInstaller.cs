@@ -81,7 +81,7 @@ namespace RSetup
                 // it has no '.' suffix.
                 string sourceBackupDirectory = String.Format( CultureInfo.InvariantCulture, "{0}_{1}", sourceDirectory.TrimEnd( Path.DirectorySeparatorChar ), Guid.NewGuid() );
                 Log.WriteLog( LogLevel.Info, String.Format( CultureInfo.InvariantCulture, Messages.BackingUpSourceDirectory, sourceDirectory, sourceBackupDirectory ) );
-                int dirMoveRetries = 10;
+                int dirMoveWaitInterval = 10;
                 // Up to 4 attempts, with waits of 10, 20 and 30 seconds between them (60 s in
                 // all). There is no wait after the last failure.
                 for ( int iter = 1; iter <= 4; ++iter )
@@ -100,8 +100,8 @@ namespace RSetup
                         success = false;
                         if ( iter < 4 )
                         {
-                            Log.WriteLog( LogLevel.Info, String.Format( System.Globalization.CultureInfo.InvariantCulture, ErrorMessages.ErrorRetryInfo, iter, ( dirMoveRetries * iter ) ) );
-                            Task.Delay( TimeSpan.FromSeconds( dirMoveRetries * iter ) ).Wait();
+                            Log.WriteLog( LogLevel.Info, String.Format( System.Globalization.CultureInfo.InvariantCulture, ErrorMessages.ErrorRetryInfo, iter, ( dirMoveWaitInterval * iter ) ) );
+                            Task.Delay( TimeSpan.FromSeconds( dirMoveWaitInterval * iter ) ).Wait();
                         }
                         continue;
                     }
@@ -235,7 +235,7 @@ namespace RSetup
                 {
                     // "name*" also matches unrelated siblings such as "RTools". Only an exact
                     // match or a ".version" suffix is kept.
-                    string[] installedDirs = Directory.GetDirectories( destDirParent.FullName, "" + destDirShortName + "*" );
+                    string[] installedDirs = Directory.GetDirectories( destDirParent.FullName, destDirShortName + "*" );
                     foreach ( var installedDir in installedDirs )
                     {
                         if ( string.Compare( installedDir, destDir, StringComparison.OrdinalIgnoreCase ) == 0 )
