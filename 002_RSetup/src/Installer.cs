@@ -1052,7 +1052,7 @@ namespace RSetup
                                 }
                                 else
                                 {
-                                    Log.WriteLog(LogLevel.Info, Properties.Messages.PlainIgnoringCommandExitCode);
+                                    Log.WriteLog(LogLevel.Info, Properties.Messages.IgnoringCommandExitCode);
                                 }
                             }
                         }
