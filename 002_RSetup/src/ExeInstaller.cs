@@ -74,12 +74,12 @@ namespace RSetup
                     break;
 
                 // 1638 = Product version already installed but files different.
-                case 1638:
+                case (int)SetupException.StatusCode.InstallErrorProductVersion:
                     returnVal = SetupException.StatusCode.InstallErrorProductVersion;
                     break;
 
                 // 3010 = reboot required
-                case 3010:
+                case (int)SetupException.StatusCode.RebootRequired:
                     returnVal = SetupException.StatusCode.RebootRequired;
                     break;
 

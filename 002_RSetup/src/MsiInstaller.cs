@@ -88,7 +88,7 @@ namespace RSetup
 
                 // 3010 is the msiexec code for success with a reboot required; it maps to
                 // RebootRequired, so it is never treated as a failure.
-                case 3010:
+                case (int)SetupException.StatusCode.RebootRequired:
                     exitCode = SetupException.StatusCode.RebootRequired;
                     break;
 
