@@ -47,7 +47,6 @@ namespace RSetup
 
         public override SetupException.StatusCode InstallToDirectory( string instanceName, string installerFile, string sourceDirectory, string destinationDirectory, InstallFlavor flavor, bool isHidden )
         {
-            string fileName = installerFile;
             string arguments = InstallArgs;
             SetupException.StatusCode returnVal = SetupException.StatusCode.Success;
 
@@ -65,7 +64,7 @@ namespace RSetup
             }
 
             // Run the exe...
-            int exeResult = Utilities.RunCommand( fileName, arguments, isHidden );
+            int exeResult = Utilities.RunCommand( installerFile, arguments, isHidden );
             switch ( exeResult )
             {
                 // 0 = success
@@ -102,12 +101,11 @@ namespace RSetup
 
         public override bool UninstallFromDirectory( string instanceName, string installerFile, string destinationDirectory, InstallFlavor flavor, bool isHidden )
         {
-            string fileName = installerFile;
             string arguments = UninstallArgs;
 
             arguments = arguments.Replace( String.Format( CultureInfo.InvariantCulture, "%{0}%", "destDir".ToUpper( CultureInfo.InvariantCulture ) ), destinationDirectory );
             // Uninstall adds no quiet or passive argument, and only exit code 0 counts as success.
-            bool returnVal = Utilities.RunCommand( fileName, arguments, isHidden ) == 0;
+            bool returnVal = Utilities.RunCommand( installerFile, arguments, isHidden ) == 0;
 
             // Only do migration if previous install successful...
             if ( returnVal )

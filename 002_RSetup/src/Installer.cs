@@ -218,9 +218,7 @@ namespace RSetup
         /// <returns>status code</returns>
         public virtual SetupException.StatusCode InstallToDirectory(string instanceName, string installerFile, string sourceDirectory, string destinationDirectory, InstallFlavor flavor, bool isHidden)
         {
-            bool success = true;
-
-            success = CopyFiles(destinationDirectory);
+            bool success = CopyFiles(destinationDirectory);
 
             // Files are copied first, and each later step runs only while every earlier one has
             // succeeded. Registry entries need no instance and a flavor other than None. Shortcuts
@@ -509,8 +507,7 @@ namespace RSetup
                     if (downloadIteration < downloadRetryCount)
                     {
                         Log.WriteLog(LogLevel.Info, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.ErrorRetryInfo, downloadIteration, downloadFailureWaitInterval * downloadIteration));
-                        Task delayTask = Task.Delay(TimeSpan.FromSeconds(downloadFailureWaitInterval * downloadIteration));
-                        delayTask.Wait();
+                        Task.Delay(TimeSpan.FromSeconds(downloadFailureWaitInterval * downloadIteration)).Wait();
                     }
                 }
             }
@@ -537,8 +534,7 @@ namespace RSetup
                     if (cacheCopyIteration < downloadRetryCount)
                     {
                         Log.WriteLog(LogLevel.Info, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.ErrorRetryInfo, cacheCopyIteration, downloadFailureWaitInterval * cacheCopyIteration));
-                        Task delayTask = Task.Delay(TimeSpan.FromSeconds(downloadFailureWaitInterval * cacheCopyIteration));
-                        delayTask.Wait();
+                        Task.Delay(TimeSpan.FromSeconds(downloadFailureWaitInterval * cacheCopyIteration)).Wait();
                     }
                 }
 
@@ -650,7 +646,7 @@ namespace RSetup
                 // needs clearing.
                 if (urlResponse != null)
                 {
-                    ((IDisposable)urlResponse).Dispose();
+                    urlResponse.Dispose();
                     urlResponse = null;
                 }
 
@@ -1258,7 +1254,7 @@ namespace RSetup
             if (configNode == null)
             {
                 // With no arguments, the format returns the message as written.
-                Log.WriteLog(LogLevel.Error, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.InvalidInstallerConfiguration, new object[0]));
+                Log.WriteLog(LogLevel.Error, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.InvalidInstallerConfiguration));
                 return false;
             }
 
@@ -1289,7 +1285,7 @@ namespace RSetup
         {
             if (configFileNode == null)
             {
-                Log.WriteLog(LogLevel.Error, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.InvalidInstallerConfiguration, new object[0]));
+                Log.WriteLog(LogLevel.Error, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.InvalidInstallerConfiguration));
                 return false;
             }
 
@@ -1304,7 +1300,7 @@ namespace RSetup
             // If any of the config field values are null or empty, log an error and fail
             if (configFields.Keys.Any(key => string.IsNullOrEmpty(configFields[key])))
             {
-                Log.WriteLog(LogLevel.Error, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.InvalidInstallerConfiguration, new object[0]));
+                Log.WriteLog(LogLevel.Error, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.InvalidInstallerConfiguration));
                 return false;
             }
 
@@ -1319,7 +1315,7 @@ namespace RSetup
             // empty (or empty encrypted) file is still written.
             if (configElems == null)
             {
-                Log.WriteLog(LogLevel.Error, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.InvalidInstallerConfiguration, new object[0]));
+                Log.WriteLog(LogLevel.Error, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.InvalidInstallerConfiguration));
                 return false;
             }
 
@@ -1334,7 +1330,7 @@ namespace RSetup
                 // If any of the config element values are null or empty, log an error and fail
                 if (configElemFields.Keys.Any(key => string.IsNullOrEmpty(configElemFields[key])))
                 {
-                    Log.WriteLog(LogLevel.Error, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.InvalidInstallerConfiguration, new object[0]));
+                    Log.WriteLog(LogLevel.Error, string.Format(CultureInfo.InvariantCulture, Properties.ErrorMessages.InvalidInstallerConfiguration));
                     return false;
                 }
 

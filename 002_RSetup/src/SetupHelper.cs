@@ -809,7 +809,6 @@ namespace RSetup
         {
             var newList = new List<string>(args.Length);
 
-            string[] result;
             var space = new char[] { ' ' };
             var quote = new char[] { '"' };
             var foundQuote = false;
@@ -851,9 +850,7 @@ namespace RSetup
                 }
             }
 
-            result = newList.ToArray();
-
-            return result;
+            return newList.ToArray();
         }
     }
 }
