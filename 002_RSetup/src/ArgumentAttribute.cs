@@ -58,12 +58,11 @@ namespace RSetup
                 if ( attributes.Length == 0 ) { continue; }
                 var attribute = attributes[0] as ArgumentAttribute;
                 if ( null == attribute ) { continue; }
-                var name = attribute.Name;
                 yield return new FieldAttributePairing()
                 {
                     ArgumentAttribute = attribute,
                     Field = field,
-                    Name = name
+                    Name = attribute.Name
                 };
             }
         }

@@ -49,7 +49,7 @@ namespace RSetup
                    version,
                    language,
                    componentName,
-                   null /*uninstall script*/)
+                   null /*baselineRuntimeVersion*/)
         {
         }
     }

@@ -28,7 +28,7 @@ namespace RSetup
                    version,
                    language,
                    componentName,
-                   null /*uninstall script*/)
+                   null /*baselineRuntimeVersion*/)
         {
         }
     }
